@@ -98,14 +98,14 @@ namespace inaudit {
                     String d1="";
                     try {
                         String myValue = (String)names[i];
-                        // Each product key is opened again from the root. Any missing subkey or
-                        // value throws here, and the catch leaves d1 empty so that product is
-                        // skipped.
+                        // Each product key is opened again from the root. A missing subkey
+                        // throws here and the catch leaves d1 empty; a missing value leaves it
+                        // null. Either way that product is skipped.
                         d1 = (String)(Registry.LocalMachine.OpenSubKey(regkey).OpenSubKey(myValue).OpenSubKey("InstallProperties").GetValue("DisplayName"));
                     }catch(Exception) {
 
                     }
-                    if (d1 != "")
+                    if (!String.IsNullOrEmpty(d1))
                     System.Console.WriteLine(d1);
                 }
 
@@ -148,20 +148,19 @@ namespace inaudit {
 
             if (q) {
                 System.Console.WriteLine("Press Any Key to Exit");
-                // ReadLine returns only after Enter, not after any single key.
-                System.Console.ReadLine();
+                System.Console.ReadKey();
             }
 
         }
 
         static void DirSearch(string sDir) {
             try {
-                // An exception here ends the scan of this directory's remaining subdirectories.
-                // The message is printed and the caller carries on with its next sibling.
+                // An exception here ends the scan of this directory only. The message is
+                // printed and the caller carries on with its next sibling.
+                foreach (string f in Directory.GetFiles(sDir, "*.exe")) {
+                    System.Console.WriteLine(f);
+                }
                 foreach (string d in Directory.GetDirectories(sDir)) {
-                    foreach (string f in Directory.GetFiles(d, "*.exe")) {
-                        System.Console.WriteLine(f);
-                    }
                     // Recursion depth follows folder nesting depth under the start path.
                     DirSearch(d);
                 }
