@@ -98,10 +98,12 @@ namespace inaudit {
                     String d1="";
                     try {
                         String myValue = (String)names[i];
-                        // Each product key is opened again from the root. A missing subkey
-                        // throws here and the catch leaves d1 empty; a missing value leaves it
-                        // null. Either way that product is skipped.
-                        d1 = (String)(Registry.LocalMachine.OpenSubKey(regkey).OpenSubKey(myValue).OpenSubKey("InstallProperties").GetValue("DisplayName"));
+                        // Each product key is opened under rKey and closed after use. A missing
+                        // subkey throws here and the catch leaves d1 empty; a missing value leaves
+                        // it null. Either way that product is skipped.
+                        using (RegistryKey pKey = rKey.OpenSubKey(myValue))
+                        using (RegistryKey iKey = pKey.OpenSubKey("InstallProperties"))
+                            d1 = (String)(iKey.GetValue("DisplayName"));
                     }catch(Exception) {
 
                     }
@@ -131,7 +133,7 @@ namespace inaudit {
                             System.Console.WriteLine("Size:" + di.TotalSize);
                             System.Console.WriteLine("Type:" + di.DriveType);
                         }
-                        else System.Console.WriteLine("Type:Removeable");
+                        else System.Console.WriteLine("Type:" + di.DriveType);
                     }catch(Exception e1) {
                         System.Console.WriteLine(e1.ToString());
                     }
