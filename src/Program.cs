@@ -11,7 +11,7 @@ namespace inaudit {
 
             // q starts true, meaning prompt before exit; passing -q clears it. Several switches
             // may be combined, and each section then prints in the fixed order below.
-            bool s = false, h = false, p = false, ll = false, d = false, e = false, q = true;
+            bool n = false, h = false, p = false, s = false, d = false, e = false, q = true;
            
             //Check command Line
             if (args.Length > 0) {
@@ -23,11 +23,11 @@ namespace inaudit {
                         case "-?":
                             h = true; break;
                         case "-n":
-                            s = true; break;
+                            n = true; break;
                         case "-p":
                             p = true; break;
                         case "-s":
-                            ll = true; break;
+                            s = true; break;
                         case "-d":
                             d = true; break;
                         case "-e":
@@ -72,7 +72,7 @@ namespace inaudit {
             }
 
             //Show machine
-            if (s)
+            if (n)
                 System.Console.WriteLine("INAUDIT " + Environment.MachineName + " " + DateTime.Now.ToShortTimeString());
 
             //Show running process
@@ -86,7 +86,7 @@ namespace inaudit {
             }
            
             //Show instaleld software
-            if (ll) {
+            if (s) {
                 System.Console.WriteLine("All Installed Programs");
                 // S-1-5-18 is the LocalSystem SID, so this lists products that Windows Installer
                 // registered for the machine, not per-user installs.
