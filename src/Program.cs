@@ -95,20 +95,19 @@ namespace inaudit {
                 String[] names = rKey.GetSubKeyNames();
 
                 for (int i = 0; i < names.Length; i++) {                    
-                    String d1="";
+                    String displayName="";
                     try {
-                        String myValue = (String)names[i];
                         // Each product key is opened under rKey and closed after use. A missing
-                        // subkey throws here and the catch leaves d1 empty; a missing value leaves
-                        // it null. Either way that product is skipped.
-                        using (RegistryKey pKey = rKey.OpenSubKey(myValue))
+                        // subkey throws here and the catch leaves displayName empty; a missing
+                        // value leaves it null. Either way that product is skipped.
+                        using (RegistryKey pKey = rKey.OpenSubKey(names[i]))
                         using (RegistryKey iKey = pKey.OpenSubKey("InstallProperties"))
-                            d1 = (String)(iKey.GetValue("DisplayName"));
+                            displayName = (String)iKey.GetValue("DisplayName");
                     }catch(Exception) {
 
                     }
-                    if (!String.IsNullOrEmpty(d1))
-                    System.Console.WriteLine(d1);
+                    if (!String.IsNullOrEmpty(displayName))
+                    System.Console.WriteLine(displayName);
                 }
 
                 System.Console.WriteLine();
